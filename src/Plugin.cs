@@ -25,6 +25,7 @@ namespace AlternativeRenderer
                 if (renderInfo == null || renderInfo.baseInfo == null)
                 {
                     displayer.DisplayNull();
+                    return false;
                 }
                 else
                 {

@@ -204,11 +204,10 @@ namespace DiskCardGame
 
     public class CardSlot : MonoBehaviour
     {
-        public bool cursorOver;
         public PlayableCard Card => gameObject.GetComponentInChildren<PlayableCard>();
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void OnCursorEnter() => cursorOver = true;
+        public void OnCursorEnter() { }
     }
 
     public abstract class AlternateInputInteractable : MonoBehaviour
