@@ -206,12 +206,11 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Texture2D texture;
-        public Rect rect;
         public Vector2 pivot;
         public float pixelsPerUnit;
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
-            new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit };
+            new Sprite { texture = texture, pivot = pivot, pixelsPerUnit = pixelsPerUnit };
     }
 
     public class Material
