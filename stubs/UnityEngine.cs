@@ -30,7 +30,7 @@ namespace UnityEngine
             copy.transform.parent = parent;
             foreach (Component component in source.components)
                 copy.Attach((Component)component.Clone());
-            foreach (Transform child in source.transform.children.ToList())
+            foreach (Transform child in source.transform.children)
                 Instantiate(child.gameObject, copy.transform);
             return (T)(Object)copy;
         }
