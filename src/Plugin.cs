@@ -79,6 +79,14 @@ namespace AlternativeRenderer
                     // usual icons.
                     displayer.SetCostHidden(false);
 
+                    // Same zero-vector rule as scale: the first attack text position seen becomes
+                    // the shared anchor. The cost, attack, health and trait positions are all
+                    // placed as offsets from it.
+                    if (attackpos == new Vector3())
+                    {
+                        attackpos = ((Component)__instance.attackText).gameObject.transform.localPosition;
+                    }
+
                     ((Component)displayer.costRenderer).gameObject.transform.localPosition = attackpos + Vector3.right * 0.628f + Vector3.down * 0.113f;
 
                     displayer.SetCostSprite();
@@ -88,13 +96,6 @@ namespace AlternativeRenderer
                     // Negative values are shown as 0, so an attack of -1 reads "Has attack of 0".
                     __instance.attackText.text = "Has attack of " + Mathf.Max(0, renderInfo.attack).ToString();
 
-                    // Same zero-vector rule as scale: the first attack text position seen becomes
-                    // the shared anchor. The cost, attack, health and trait positions are all
-                    // placed as offsets from it.
-                    if (attackpos == new Vector3())
-                    {
-                        attackpos = ((Component)__instance.attackText).gameObject.transform.localPosition;
-                    }
                     ((Component)__instance.attackText).gameObject.transform.localPosition = attackpos + Vector3.right * 0.115f + Vector3.up * 0.165f;
                     __instance.healthText.text = "Has health of " + Mathf.Max(0, renderInfo.health).ToString();
                     __instance.attackText.fontSize = 0.14f;
@@ -164,7 +165,7 @@ namespace AlternativeRenderer
                         traits = traits + "Evolves into: " + __instance.info.evolveParams.evolution.displayedName + " defined as " + __instance.info.evolveParams.evolution.Attack.ToString() + "/" + __instance.info.evolveParams.evolution.Health.ToString() + " with abilities";
                         foreach (Ability ability in __instance.info.evolveParams.evolution.Abilities)
                         {
-                            traits += ScriptableObjectLoader<AbilityInfo>.AllData.Find((Predicate<AbilityInfo>)(info => info.ability == ability)).rulebookName;
+                            traits += " " + ScriptableObjectLoader<AbilityInfo>.AllData.Find((Predicate<AbilityInfo>)(info => info.ability == ability)).rulebookName;
                         }
 
                     }
@@ -317,9 +318,11 @@ namespace AlternativeRenderer
             
             public static bool Prefix(ref CardSlot __instance)
             {
-                // A close-up handler is added to the slot when the cursor enters it, and the
-                // original OnCursorEnter still runs.
-                CloseupSlotCardInteractable closeupCard = __instance.gameObject.AddComponent<CloseupSlotCardInteractable>();
+                // A close-up handler is added to the slot the first time the cursor enters it,
+                // and the original OnCursorEnter still runs.
+                CloseupSlotCardInteractable closeupCard = __instance.gameObject.GetComponent<CloseupSlotCardInteractable>();
+                if (closeupCard == null)
+                    closeupCard = __instance.gameObject.AddComponent<CloseupSlotCardInteractable>();
                 return true;
             }
         }
