@@ -37,7 +37,7 @@ namespace AlternativeRenderer
                     //Fixing it so that the right things get cleared, clearing the name as well. Makes it so it's showing the right thing
                     if (__instance.nameText != null)
                     {
-                        SequentialText component = ((Component)__instance.nameText.transform).gameObject.GetComponent<SequentialText>();
+                        SequentialText component = __instance.nameText.transform.gameObject.GetComponent<SequentialText>();
                         // The name is not overwritten while a sequential text message is playing
                         // on it.
                         if ((component == null || !component.PlayingMessage) &&
@@ -46,16 +46,16 @@ namespace AlternativeRenderer
 
                         TextMeshPro nameDisplay = __instance.nameText;
                         //Changing positions for everything and fixing size
-                        ((Component)__instance.nameText.transform).gameObject.transform.localPosition = __instance.defaultHealthTextPos + Vector2.left * 0.335f + Vector2.up * 0.32f;
+                        __instance.nameText.transform.gameObject.transform.localPosition = __instance.defaultHealthTextPos + Vector2.left * 0.335f + Vector2.up * 0.32f;
 
                         // The zero vector means the scale has not been captured yet. The first
                         // name text seen sets it, and every later card reuses it for the name,
                         // attack, health and trait text. All displayers share this one value.
                         if (scale == new Vector3())
                         {
-                            scale = ((Component)__instance.nameText.transform).gameObject.transform.localScale;
+                            scale = __instance.nameText.transform.gameObject.transform.localScale;
                         }
-                        ((Component)__instance.nameText.transform).gameObject.transform.localScale = scale / 1.1f;
+                        __instance.nameText.transform.gameObject.transform.localScale = scale / 1.1f;
                     }
 
                     var spr = renderInfo.portraitOverride != null ? renderInfo.portraitOverride : __instance.info.portraitTex;
@@ -67,7 +67,7 @@ namespace AlternativeRenderer
                             Texture2D tex = Plugin.MakeReadable(spr.texture);
                             // The pivot sits 15% up from the bottom of the sprite, at 100 pixels
                             // per unit.
-                            displayer.portraitRenderer.sprite = Sprite.Create(tex, new UnityEngine.Rect(0.0f, 0.0f, (float)tex.width, (float)tex.height),new Vector2(0.5f, 0.15f), 100.0f);
+                            displayer.portraitRenderer.sprite = Sprite.Create(tex, new UnityEngine.Rect(0.0f, 0.0f, tex.width, tex.height),new Vector2(0.5f, 0.15f), 100.0f);
                         }
                     }
 
@@ -84,10 +84,10 @@ namespace AlternativeRenderer
                     // placed as offsets from it.
                     if (attackpos == new Vector3())
                     {
-                        attackpos = ((Component)__instance.attackText).gameObject.transform.localPosition;
+                        attackpos = __instance.attackText.gameObject.transform.localPosition;
                     }
 
-                    ((Component)displayer.costRenderer).gameObject.transform.localPosition = attackpos + Vector3.right * 0.628f + Vector3.down * 0.113f;
+                    displayer.costRenderer.gameObject.transform.localPosition = attackpos + Vector3.right * 0.628f + Vector3.down * 0.113f;
 
                     displayer.SetCostSprite();
                     displayer.SetTextColors(renderInfo, playableCard);
@@ -96,7 +96,7 @@ namespace AlternativeRenderer
                     // Negative values are shown as 0, so an attack of -1 reads "Has attack of 0".
                     __instance.attackText.text = "Has attack of " + Mathf.Max(0, renderInfo.attack).ToString();
 
-                    ((Component)__instance.attackText).gameObject.transform.localPosition = attackpos + Vector3.right * 0.115f + Vector3.up * 0.165f;
+                    __instance.attackText.gameObject.transform.localPosition = attackpos + Vector3.right * 0.115f + Vector3.up * 0.165f;
                     __instance.healthText.text = "Has health of " + Mathf.Max(0, renderInfo.health).ToString();
                     __instance.attackText.fontSize = 0.14f;
                     __instance.attackText.fontSizeMin = 0.14f;
@@ -104,30 +104,30 @@ namespace AlternativeRenderer
                     __instance.attackText.transform.localScale = scale * 3.17f;
                     __instance.attackText.alignment = TextAlignmentOptions.Left;
                     __instance.healthText.alignment = TextAlignmentOptions.Left;
-                    ((Component)__instance.healthText).gameObject.transform.localPosition = attackpos + Vector3.right * 0.115f + Vector3.up * 0.1265f;
+                    __instance.healthText.gameObject.transform.localPosition = attackpos + Vector3.right * 0.115f + Vector3.up * 0.1265f;
                     __instance.healthText.fontSize = 0.14f;
                     __instance.healthText.fontSizeMin = 0.14f;
                     __instance.healthText.fontSizeMax = 0.14f;
                     __instance.healthText.transform.localScale = scale * 3.17f;
-                    Plugin.Log.LogInfo((object)((Component)((Component)__instance.healthText).gameObject.transform.parent).gameObject.transform.childCount);
+                    Plugin.Log.LogInfo(__instance.healthText.gameObject.transform.parent.gameObject.transform.childCount);
                     GameObject traitContainer = null;
                     // Looks for a "Traits" text already made on an earlier call. DisplayInfo runs
                     // again whenever a card is redrawn, so reusing the child keeps one trait text
                     // per card instead of adding another each time.
-                    TextMeshPro dTraits = ((Component)((Component)__instance.healthText).gameObject.transform.parent).gameObject.GetComponentsInChildren<TextMeshPro>().ToList<TextMeshPro>().Find((Predicate<TextMeshPro>)(pro => ((UnityEngine.Object)((Component)pro).gameObject).name == "Traits"));
-                    if (!(bool)(UnityEngine.Object)dTraits)
+                    TextMeshPro dTraits = __instance.healthText.gameObject.transform.parent.gameObject.GetComponentsInChildren<TextMeshPro>().ToList<TextMeshPro>().Find(pro => pro.gameObject.name == "Traits");
+                    if (!dTraits)
                     {
                         // Cloning the health text gives the trait text the same font and material,
                         // which are then resized below.
-                        traitContainer = UnityEngine.Object.Instantiate<GameObject>(((Component)__instance.healthText).gameObject);
+                        traitContainer = UnityEngine.Object.Instantiate<GameObject>(__instance.healthText.gameObject);
                     }
                     else
                     {
-                        traitContainer = ((Component)dTraits).gameObject;
+                        traitContainer = dTraits.gameObject;
                     }
-                    traitContainer.transform.parent = ((Component)__instance.healthText).gameObject.transform.parent;
-                    ((UnityEngine.Object)traitContainer).name = "Traits";
-                    Plugin.Log.LogInfo((object)((Component)((Component)__instance.healthText).gameObject.transform.parent).gameObject.transform.childCount);
+                    traitContainer.transform.parent = __instance.healthText.gameObject.transform.parent;
+                    traitContainer.name = "Traits";
+                    Plugin.Log.LogInfo(__instance.healthText.gameObject.transform.parent.gameObject.transform.childCount);
                     TextMeshPro traitText = traitContainer.GetComponent<TextMeshPro>();
                     String traits = "Traits:";
                     // A card with no traits gets no "Traits:" label, so the text does not start
@@ -148,7 +148,7 @@ namespace AlternativeRenderer
                     {
                         // Uses the rulebook description, with "[creature]" replaced by this card's
                         // displayed name.
-                        traits = traits + ScriptableObjectLoader<AbilityInfo>.AllData.Find((Predicate<AbilityInfo>)(info => info.ability == ability)).rulebookDescription.Replace("[creature]", __instance.info.displayedName) + ", ";
+                        traits = traits + ScriptableObjectLoader<AbilityInfo>.AllData.Find(info => info.ability == ability).rulebookDescription.Replace("[creature]", __instance.info.displayedName) + ", ";
                     }
                     if (__instance.info.tribes.Count != 0) //List of tribes
                     {
@@ -160,29 +160,29 @@ namespace AlternativeRenderer
                     }
                     // Each linked card (evolution, ice cube content, tail) is listed only when
                     // both its params and its target card exist.
-                    if (__instance.info.evolveParams != null && (UnityEngine.Object)__instance.info.evolveParams.evolution != (UnityEngine.Object)null) //Listing what the card evolves into
+                    if (__instance.info.evolveParams != null && __instance.info.evolveParams.evolution != null) //Listing what the card evolves into
                     {
                         traits = traits + "Evolves into: " + __instance.info.evolveParams.evolution.displayedName + " defined as " + __instance.info.evolveParams.evolution.Attack.ToString() + "/" + __instance.info.evolveParams.evolution.Health.ToString() + " with abilities";
                         foreach (Ability ability in __instance.info.evolveParams.evolution.Abilities)
                         {
-                            traits += " " + ScriptableObjectLoader<AbilityInfo>.AllData.Find((Predicate<AbilityInfo>)(info => info.ability == ability)).rulebookName;
+                            traits += " " + ScriptableObjectLoader<AbilityInfo>.AllData.Find(info => info.ability == ability).rulebookName;
                         }
 
                     }
-                    if (__instance.info.iceCubeParams != null && (UnityEngine.Object)__instance.info.iceCubeParams.creatureWithin != (UnityEngine.Object)null) //What the card hides in it's ice cube
+                    if (__instance.info.iceCubeParams != null && __instance.info.iceCubeParams.creatureWithin != null) //What the card hides in it's ice cube
                     {
                         traits += "Hides in it: " + __instance.info.iceCubeParams.creatureWithin.displayedName + " defined as " + __instance.info.iceCubeParams.creatureWithin.Attack.ToString() + "/" + __instance.info.iceCubeParams.creatureWithin.Health.ToString() + " with abilities ";
                         foreach (Ability ability in __instance.info.iceCubeParams.creatureWithin.Abilities)
                         {
-                            traits += " " + ScriptableObjectLoader<AbilityInfo>.AllData.Find((Predicate<AbilityInfo>)(info => info.ability == ability)).rulebookName;
+                            traits += " " + ScriptableObjectLoader<AbilityInfo>.AllData.Find(info => info.ability == ability).rulebookName;
                         }
                     }
-                    if (__instance.info.tailParams != null && (UnityEngine.Object)__instance.info.tailParams.tail != (UnityEngine.Object)null) //Tail bones in prez
+                    if (__instance.info.tailParams != null && __instance.info.tailParams.tail != null) //Tail bones in prez
                     {
                         traits += "Leaves behind a: " + __instance.info.tailParams.tail.displayedName + " defined as " + __instance.info.tailParams.tail.Attack.ToString() + "/" + __instance.info.tailParams.tail.Health.ToString() + " with abilities ";
                         foreach (Ability ability in __instance.info.tailParams.tail.Abilities)
                         {
-                            traits += " " + ScriptableObjectLoader<AbilityInfo>.AllData.Find((Predicate<AbilityInfo>)(info => info.ability == ability)).rulebookName;
+                            traits += " " + ScriptableObjectLoader<AbilityInfo>.AllData.Find(info => info.ability == ability).rulebookName;
                         }
                     }
                     if (__instance.info.SpecialAbilities.Count != 0)
@@ -213,7 +213,7 @@ namespace AlternativeRenderer
                     traitText.fontSizeMax = 0.04964539f;
                     traitText.transform.localScale = scale * 6.088f;
                     traitText.alignment = TextAlignmentOptions.Left;
-                    Plugin.Log.LogInfo((object)traits);
+                    Plugin.Log.LogInfo(traits);
                     traitText.text = traits;
                     // Rough wrap estimate that assumes about 51 characters per line, plus one so
                     // the divisor is never zero. For example, 120 characters gives 120/51 = 2,
@@ -225,7 +225,7 @@ namespace AlternativeRenderer
                 }
                 // Hidden abilities exist only on a playable card and are null for a plain card
                 // display.
-                List<Ability> hiddenAbilities = (playableCard != null ? playableCard.Status.hiddenAbilities : (List<Ability>)null);
+                List<Ability> hiddenAbilities = (playableCard != null ? playableCard.Status.hiddenAbilities : null);
                 __instance.AbilityIcons.UpdateAbilityIcons(new CardInfo(), new List<CardModificationInfo>(), playableCard, __instance.info.abilities);
                 // Only a card in a slot during Part 3 is checked against the conduit circuit.
                 bool flag2 = playableCard != null && playableCard.Slot != null && SaveManager.SaveFile.IsPart3 && Singleton<ConduitCircuitManager>.Instance.SlotIsWithinCircuit(playableCard.Slot);
@@ -233,14 +233,14 @@ namespace AlternativeRenderer
                 if (__instance.nameGraphicRenderer != null)
                 {
                     __instance.nameGraphicRenderer.enabled = renderInfo.baseInfo.titleGraphic != null;
-                    __instance.nameGraphicRenderer.material.mainTexture = (Texture)renderInfo.baseInfo.titleGraphic;
+                    __instance.nameGraphicRenderer.material.mainTexture = renderInfo.baseInfo.titleGraphic;
                 }
                 // With a title graphic the text name is cleared so the two do not overlap.
                 if (renderInfo.baseInfo.titleGraphic != null)
                     displayer.SetName("");
-                ((Component)displayer.portraitRenderer).gameObject.SetActive(!renderInfo.hidePortrait);
+                displayer.portraitRenderer.gameObject.SetActive(!renderInfo.hidePortrait);
                 if (__instance.emissivePortraitRenderer != null)
-                    ((Component)__instance.emissivePortraitRenderer).gameObject.SetActive(!renderInfo.hidePortrait);
+                    __instance.emissivePortraitRenderer.gameObject.SetActive(!renderInfo.hidePortrait);
                 if (!renderInfo.hidePortrait)
                 {
                     __instance.SetPortraitColor(renderInfo.portraitColor);
@@ -252,8 +252,8 @@ namespace AlternativeRenderer
                 {
                     if (__instance.instantiatedPortraitObj != null)
                     {
-                        __instance.portraitPrefab = (GameObject)null;
-                        UnityEngine.Object.Destroy((UnityEngine.Object)__instance.instantiatedPortraitObj);
+                        __instance.portraitPrefab = null;
+                        UnityEngine.Object.Destroy(__instance.instantiatedPortraitObj);
                     }
                     if (renderInfo.prefabPortrait != null)
                     {
@@ -273,9 +273,9 @@ namespace AlternativeRenderer
                 __instance.DisplayDecals(renderInfo.baseInfo.Decals);
                 __instance.SetPortraitExpanded(renderInfo.expandedPortrait);
                 if (renderInfo.baseTextureOverride != null)
-                    displayer.BaseRenderer.material.mainTexture = (Texture)renderInfo.baseTextureOverride;
+                    displayer.BaseRenderer.material.mainTexture = renderInfo.baseTextureOverride;
                 else
-                    displayer.BaseRenderer.material.mainTexture = (Texture)__instance.defaultCardBackground;
+                    displayer.BaseRenderer.material.mainTexture = __instance.defaultCardBackground;
                 // These two lines run after the background was applied above. The first render of
                 // a displayer uses its original default, and later renders fall back to the blank
                 // card. The render info is also changed, so it carries the blank card from then
