@@ -44,7 +44,6 @@ namespace AlternativeRenderer
                             __instance.nameText != null)
                             __instance.nameText.text = Localization.ToUpper(Localization.Translate(name));
 
-                        TextMeshPro nameDisplay = __instance.nameText;
                         //Changing positions for everything and fixing size
                         __instance.nameText.transform.gameObject.transform.localPosition = __instance.defaultHealthTextPos + Vector2.left * 0.335f + Vector2.up * 0.32f;
 
@@ -307,7 +306,7 @@ namespace AlternativeRenderer
             {
                 // The prefix runs before PlayableCard.Awake, so every playable card gets the
                 // close-up handler. Returning true lets Awake still run.
-                CloseupCardInteractable closeupCard = __instance.gameObject.AddComponent<CloseupCardInteractable>();
+                __instance.gameObject.AddComponent<CloseupCardInteractable>();
                 return true;
             }
         }
@@ -320,9 +319,8 @@ namespace AlternativeRenderer
             {
                 // A close-up handler is added to the slot the first time the cursor enters it,
                 // and the original OnCursorEnter still runs.
-                CloseupSlotCardInteractable closeupCard = __instance.gameObject.GetComponent<CloseupSlotCardInteractable>();
-                if (closeupCard == null)
-                    closeupCard = __instance.gameObject.AddComponent<CloseupSlotCardInteractable>();
+                if (__instance.gameObject.GetComponent<CloseupSlotCardInteractable>() == null)
+                    __instance.gameObject.AddComponent<CloseupSlotCardInteractable>();
                 return true;
             }
         }
