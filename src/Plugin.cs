@@ -227,7 +227,7 @@ namespace AlternativeRenderer
                 List<Ability> hiddenAbilities = (playableCard != null ? playableCard.Status.hiddenAbilities : null);
                 __instance.AbilityIcons.UpdateAbilityIcons(new CardInfo(), new List<CardModificationInfo>(), playableCard, __instance.info.abilities);
                 // Only a card in a slot during Part 3 is checked against the conduit circuit.
-                bool flag2 = playableCard != null && playableCard.Slot != null && SaveManager.SaveFile.IsPart3 && Singleton<ConduitCircuitManager>.Instance.SlotIsWithinCircuit(playableCard.Slot);
+                bool slotInCircuit = playableCard != null && playableCard.Slot != null && SaveManager.SaveFile.IsPart3 && Singleton<ConduitCircuitManager>.Instance.SlotIsWithinCircuit(playableCard.Slot);
                 __instance.DisplaySpecialStatIcons(renderInfo, playableCard);
                 if (__instance.nameGraphicRenderer != null)
                 {
